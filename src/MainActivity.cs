@@ -129,16 +129,6 @@ namespace TinnSleepAid
                 whiteNoiseClicked();
             };
 
-            frequency.TextChanged += delegate
-            {
-                frequencyChanged();
-            };
-
-            volume1.TextChanged += delegate
-            {
-                volumeChanged();
-            };
-
             btnFind.Click += delegate
             {
                 findFrequency();
@@ -202,6 +192,16 @@ namespace TinnSleepAid
                     volume1.Text = "50";
                 }
             }
+
+            frequency.TextChanged += delegate
+            {
+                frequencyChanged();
+            };
+
+            volume1.TextChanged += delegate
+            {
+                volumeChanged();
+            };
          }
 
          protected override void OnDestroy()
@@ -744,7 +744,7 @@ namespace TinnSleepAid
                     {
                         // The percentage reaches 99 on the last buffer, not 100, because i tops
                         // out at numSamples - 1.
-                        progress.Progress = ((100 * i) / numSamples);                           // updates progress bar
+                        progress.Progress = (int)((100L * i) / numSamples);                           // updates progress bar
                     }
 
                     index = 0;
