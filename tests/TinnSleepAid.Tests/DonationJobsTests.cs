@@ -1,0 +1,65 @@
+using System.IO;
+using System.Reflection;
+
+using Android.App;
+using Xamarin.InAppBilling;
+using Xunit;
+
+namespace TinnSleepAid.Tests
+{
+    public class DonationJobsTests
+    {
+        private static void OwnOne() => Store.Owned.Add(new Purchase { ProductId = "donation_1.99", PurchaseToken = "token-1" });
+
+        [Fact]
+        public void DonateShowsOnlyTheDonationViewsUntilDone()
+        {
+            using var session = new Session();
+            var mainScreen = session.Screen();
+            session.Run("tap donate");
+            Assert.Equal(new[] { "productList", "buyProductButton", "listPurchasedItems", "doneDonation" },
+                session.Screen().ConvertAll(line => line.Split(' ')[0]));
+
+            session.Run("tap doneDonation");
+            Assert.Equal(mainScreen, session.Screen());
+        }
+
+        [Fact]
+        public void BuyingADonationEndsUnpaid()
+        {
+            using var session = new Session();
+            Assert.Contains("Error purchasing item donation_2.99", session.Run("tap productList 2", "tap buyProductButton"));
+            Assert.Contains("listPurchasedItems ListView []", session.Screen());
+        }
+
+        [Fact]
+        public void TappingAnOwnedPurchaseConsumesIt()
+        {
+            using var session = new Session(OwnOne);
+            Assert.Contains("listPurchasedItems ListView [donation_1.99]", session.Screen());
+            session.Run("tap listPurchasedItems 0");
+            Assert.Contains("listPurchasedItems ListView []", session.Screen());
+            Assert.Empty(Store.Owned);
+        }
+
+        [Fact]
+        public void APurchaseNoLongerOwnedStaysListedWithAnError()
+        {
+            using var session = new Session(OwnOne);
+            Store.Owned.Clear();
+            Assert.Contains("Error consuming previous purchase", session.Run("tap listPurchasedItems 0"));
+            Assert.Contains("listPurchasedItems ListView [donation_1.99]", session.Screen());
+        }
+
+        [Fact]
+        public void EndOfInputDisconnectsBillingAndExitsZero()
+        {
+            var launcher = new Launcher();
+            Assert.Equal(0, launcher.Run(new StringReader("")));
+            var connection = (InAppBillingServiceConnection)typeof(MainActivity)
+                .GetField("_serviceConnection", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(launcher.Activity);
+            Assert.NotNull(connection.BillingHandler);
+            Assert.False(connection.Connected);
+        }
+    }
+}
