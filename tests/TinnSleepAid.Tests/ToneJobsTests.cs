@@ -45,11 +45,13 @@ namespace TinnSleepAid.Tests
             using var session = new Session();
             session.Run("type Frequency 440", "type Volume 50", "type Duration 20", "tap btnStart");
             Assert.Contains("btnStart Button \"Stop\"", session.Screen());
-            session.WaitFor(() => session.Screen().Contains(Finished));
+            int buffer = AudioTrack.GetMinBufferSize(20000, ChannelOut.Mono, Encoding.Pcm16bit);
+            int samples = (20 * 60 * 20000 + buffer - 1) / buffer * buffer;
+            session.WaitFor(() => Session.AudioLength() >= 2L * samples);
+            Assert.Contains(Finished, session.Screen());
 
             short[] audio = Session.Audio();
-            int buffer = AudioTrack.GetMinBufferSize(20000, ChannelOut.Mono, Encoding.Pcm16bit);
-            Assert.Equal((20 * 60 * 20000 + buffer - 1) / buffer * buffer, audio.Length);
+            Assert.Equal(samples, audio.Length);
             Assert.InRange(Session.Crossings(audio, 0, 20000), 870, 890);
             Assert.InRange(Session.Peak(audio, 0, 1000), 16300, 16383);
             Assert.InRange(Session.Peak(audio, audio.Length / 2, 1000), 8100, 8192);
