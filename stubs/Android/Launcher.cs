@@ -63,9 +63,13 @@ namespace Android.App
             switch (words[0])
             {
                 case "show":
-                    foreach (var view in Activity.Content.Tree(true).Where(v => v.IdName != null && v.Describe() != null))
+                    foreach (var view in Activity.Content.Tree(true).Where(v => v.IdName != null))
                     {
-                        Console.WriteLine($"{view.IdName} {view.GetType().Name} {view.Describe()}{(view.Enabled ? "" : " disabled")}");
+                        string value = view.Describe();
+                        if (value != null)
+                        {
+                            Console.WriteLine($"{view.IdName} {view.GetType().Name} {value}{(view.Enabled ? "" : " disabled")}");
+                        }
                     }
                     break;
                 case "tap":
