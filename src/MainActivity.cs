@@ -206,6 +206,11 @@ namespace TinnSleepAid
 
          protected override void OnDestroy()
          {
+             StopTone();
+             if (audioTrack != null)
+             {
+                 audioTrack.Release();
+             }
              if (_serviceConnection != null)
              {
                  _serviceConnection.Disconnect();
@@ -460,6 +465,10 @@ namespace TinnSleepAid
 
             // get values for various audio settings in text box in main view.
             double MaxVolume = Double.Parse(volume.Text) / 100;
+            if (duration.Text == "")
+            {
+                duration.Text = "30";
+            }
             // The duration field is in minutes and is converted to seconds here, so 30 becomes
             // 1800.
             int Duration = (Int32.Parse(duration.Text) * 60);
@@ -675,9 +684,9 @@ namespace TinnSleepAid
             // A new source is made for every play. The old one was cancelled by the StopTone call
             // just above.
             cts = new CancellationTokenSource();                                            // creates a cancellation token in case the main thread closes before task is finished.
-            // The lambda reads cts.Token when the task starts. If StopTone has already set cts to
-            // null by then, reading cts.Token throws.
-            await Task.Run(() => RenderTone(freq, progress, cts.Token, maxVolume, playDuration1, whiteNoise));
+            // The token is read here, as StopTone may set cts to null before the task starts.
+            CancellationToken token = cts.Token;
+            await Task.Run(() => RenderTone(freq, progress, token, maxVolume, playDuration1, whiteNoise));
         }
 
         private async void PlayToneAsync2(double freq, int playDuration, bool whiteNoise)  // plays a tone asynchronously
@@ -685,7 +694,8 @@ namespace TinnSleepAid
             // levels volume off as sound plays to fade in and out
             StopTone();                                                                     // cancels any running task so they aren't all running at once.
             cts = new CancellationTokenSource();                                            // creates a cancellation token in case the main thread closes before task is finished.
-            await Task.Run(() => RenderTone2(freq, cts.Token, playDuration, whiteNoise));
+            CancellationToken token = cts.Token;
+            await Task.Run(() => RenderTone2(freq, token, playDuration, whiteNoise));
         }
 
         private void RenderTone(double freq, ProgressBar progress, CancellationToken token, double maxVolume, int playDuration1, bool whiteNoise)    // runs the tone as an asynchronous thread.
@@ -735,11 +745,11 @@ namespace TinnSleepAid
                 soundBuffer[index++] = (short)wave;											// converts double numbers into sound buffer numbers so that it can be pumped out through the speakers.
 
                 // Flushes when the buffer fills and again on the last sample. A final partial
-                // buffer still writes the whole array, so leftover samples from the previous fill
-                // are played after the fade.
+                // buffer writes only the samples filled, so nothing from the previous fill plays
+                // after the fade.
                 if (index == soundBuffer.Length || i == numSamples - 1)
                 {
-                    audioTrack.Write(soundBuffer, 0, soundBuffer.Length);					// outputs the wave to the speakers. SoundBuffer is read the top index to the bottom moving the speaker diaphram and making the sound. it loops as long as index.  The lower the sampling rate (see defn at top) the lower the sound. 
+                    audioTrack.Write(soundBuffer, 0, index);					// outputs the wave to the speakers. SoundBuffer is read the top index to the bottom moving the speaker diaphram and making the sound. it loops as long as index.  The lower the sampling rate (see defn at top) the lower the sound. 
                     if (progress != null)
                     {
                         // The percentage reaches 99 on the last buffer, not 100, because i tops
@@ -802,7 +812,7 @@ namespace TinnSleepAid
 
                 if (index == soundBuffer.Length || i == numSamples - 1)
                 {
-                    audioTrack.Write(soundBuffer, 0, soundBuffer.Length);					// outputs the wave to the speakers. SoundBuffer is read the top index to the bottom moving the speaker diaphram and making the sound. it loops as long as index.  The lower the sampling rate (see defn at top) the lower the sound. 
+                    audioTrack.Write(soundBuffer, 0, index);					// outputs the wave to the speakers. SoundBuffer is read the top index to the bottom moving the speaker diaphram and making the sound. it loops as long as index.  The lower the sampling rate (see defn at top) the lower the sound. 
 
                     index = 0;
                 }
@@ -825,8 +835,11 @@ namespace TinnSleepAid
             bufferSize = AudioTrack.GetMinBufferSize(sampleRate, ChannelOut.Mono, Android.Media.Encoding.Pcm16bit);
             soundBuffer = new short[bufferSize];
 
-            // A new AudioTrack is created on every play. The previous track is never stopped or
-            // released here, so cancellation only stops further writes to it.
+            // A new AudioTrack is created on every play, and the previous one is released first.
+            if (audioTrack != null)
+            {
+                audioTrack.Release();
+            }
             audioTrack = new AudioTrack(global::Android.Media.Stream.Music, sampleRate, ChannelConfiguration.Mono, Android.Media.Encoding.Pcm16bit, bufferSize * 2, AudioTrackMode.Stream);
             audioTrack.Play();
         }

@@ -1,6 +1,7 @@
 // Stand-in for Android's AudioTrack (a sound device), which can't be had here: Play() starts the
 // file audio.pcm in the current folder afresh and Write appends the samples to it as raw 16-bit
-// little-endian mono PCM, at once, with no pacing to real time. Not Android itself.
+// little-endian mono PCM, at once, with no pacing to real time; Release() closes it. Not Android
+// itself.
 using System;
 using System.IO;
 
@@ -35,6 +36,9 @@ namespace Android.Media
     {
         private const string OutputFile = "audio.pcm";
 
+        private const int ErrorInvalidOperation = -3;
+
+        private readonly object gate = new object();
         private FileStream output;
 
         public AudioTrack(Stream streamType, int sampleRateInHz, ChannelConfiguration channelConfig, Encoding audioFormat, int bufferSizeInBytes, AudioTrackMode mode)
@@ -50,8 +54,22 @@ namespace Android.Media
         // A fresh file each time: a track that is still writing keeps its own, now unlinked one.
         public void Play()
         {
-            File.Delete(OutputFile);
-            output = new FileStream(OutputFile, FileMode.CreateNew, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete);
+            lock (gate)
+            {
+                File.Delete(OutputFile);
+                output = new FileStream(OutputFile, FileMode.CreateNew, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete);
+            }
+        }
+
+        // Closes the file; a later Write, as from a render thread that has not yet seen its
+        // cancellation, gets an error code.
+        public void Release()
+        {
+            lock (gate)
+            {
+                output?.Dispose();
+                output = null;
+            }
         }
 
         public int Write(short[] audioData, int offsetInShorts, int sizeInShorts)
@@ -63,8 +81,15 @@ namespace Android.Media
                 bytes[2 * i] = (byte)sample;
                 bytes[2 * i + 1] = (byte)(sample >> 8);
             }
-            output.Write(bytes, 0, bytes.Length);
-            output.Flush();
+            lock (gate)
+            {
+                if (output == null)
+                {
+                    return ErrorInvalidOperation;
+                }
+                output.Write(bytes, 0, bytes.Length);
+                output.Flush();
+            }
             return sizeInShorts;
         }
     }

@@ -1,7 +1,9 @@
 using System.IO;
 using System.Reflection;
+using System.Threading;
 
 using Android.App;
+using Android.Widget;
 using Xamarin.InAppBilling;
 using Xunit;
 
@@ -52,8 +54,20 @@ namespace TinnSleepAid.Tests
         }
 
         [Fact]
-        public void EndOfInputDisconnectsBillingAndExitsZero()
+        public void EndOfInputStopsTheSoundDisconnectsBillingAndExitsZero()
         {
+            int tracks = Session.OpenTracks();
+            ProgressBar progress;
+            using (var session = new Session())
+            {
+                session.Run("tap btnStart");
+                session.WaitFor(() => Session.AudioLength() > 0);
+                progress = session.Activity.FindViewById<ProgressBar>(Resource.Id.Progress_Bar);
+            }
+            Thread.Sleep(300);
+            Assert.Equal(0, progress.Progress);
+            Assert.InRange(Session.OpenTracks(), 0, tracks);
+
             var launcher = new Launcher();
             Assert.Equal(0, launcher.Run(new StringReader("")));
             var connection = (InAppBillingServiceConnection)typeof(MainActivity)

@@ -37,6 +37,8 @@ namespace TinnSleepAid.Tests
             launcher.Start();
         }
 
+        public Activity Activity => launcher.Activity;
+
         public string Run(params string[] commands)
         {
             int start = output.GetStringBuilder().Length;
@@ -67,6 +69,10 @@ namespace TinnSleepAid.Tests
         public static string Saved(string name) => File.ReadAllText(Path.Combine("files", name));
 
         public static long AudioLength() => File.Exists("audio.pcm") ? new FileInfo("audio.pcm").Length : 0;
+
+        // The open files that are, or were, audio.pcm: one for each track not yet released.
+        public static int OpenTracks() =>
+            Directory.GetFiles("/proc/self/fd").Count(fd => new FileInfo(fd).LinkTarget?.Contains("audio.pcm") == true);
 
         public static short[] Audio()
         {

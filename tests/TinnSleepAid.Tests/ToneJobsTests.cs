@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Threading;
 
@@ -107,6 +108,12 @@ namespace TinnSleepAid.Tests
                 session.Run(command);
                 Assert.Contains(shown, session.Screen());
             }
+
+            session.Run("type Duration ", "tap btnStart");
+            var screen = session.Screen();
+            Assert.Contains("Duration EditText \"30\"", screen);
+            Assert.Contains("btnStart Button \"Stop\"", screen);
+            session.Run("tap btnStart");
         }
 
         [Fact]
@@ -144,6 +151,7 @@ namespace TinnSleepAid.Tests
             Assert.Contains("btnStartTest Button \"Stop\"", session.Screen());
             session.WaitFor(() => Session.AudioLength() >= 40000);
 
+            int tracks = Session.OpenTracks();
             session.Run("tap btnStartTest");
             Assert.Contains("btnStartTest Button \"Start\"", session.Screen());
             Thread.Sleep(200);
@@ -155,6 +163,29 @@ namespace TinnSleepAid.Tests
             short[] audio = Session.Audio();
             Assert.InRange(Session.Crossings(audio, 0, 20000), 1990, 2010);
             Assert.InRange(Session.Peak(audio, 0, 20000), 19600, 19661);
+
+            File.Delete("audio.pcm");
+            session.Run("tap btnStartTest");
+            session.WaitFor(() => Session.AudioLength() > 0);
+            session.Run("tap btnStartTest");
+            Assert.InRange(Session.OpenTracks(), 0, tracks);
+        }
+
+        [Fact]
+        public void QuickStartsAndStopsGoOn()
+        {
+            using var session = new Session();
+            for (int i = 0; i < 20; i++)
+            {
+                session.Run("tap btnStart", "tap btnStart");
+            }
+            session.Run("tap btnFind");
+            for (int i = 0; i < 20; i++)
+            {
+                session.Run("tap btnStartTest", "tap btnStartTest");
+            }
+            Thread.Sleep(300);
+            Assert.Contains("btnStartTest Button \"Start\"", session.Screen());
         }
 
         [Fact]
