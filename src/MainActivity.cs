@@ -234,14 +234,14 @@ namespace TinnSleepAid
         }
 
         /// <summary>
-        /// Purchases are appended without clearing the list first, so items that are already shown
-        /// may appear more than once.
+        /// The list is cleared and refilled, so items that are already shown appear once.
         /// </summary>
         void UpdatePurchasedItems()
         {
             var items = _serviceConnection.BillingHandler.GetPurchases(ItemType.Product);
             if (_purchasesAdapter != null)
             {
+                _purchasesAdapter.Items.Clear();
                 foreach (var p in items)
                 {
                     _purchasesAdapter.Items.Add(p);

@@ -27,11 +27,11 @@ namespace TinnSleepAid.Tests
         }
 
         [Fact]
-        public void BuyingADonationEndsUnpaid()
+        public void BuyingADonationEndsUnpaidAndKeepsTheList()
         {
-            using var session = new Session();
+            using var session = new Session(OwnOne);
             Assert.Contains("Error purchasing item donation_2.99", session.Run("tap productList 2", "tap buyProductButton"));
-            Assert.Contains("listPurchasedItems ListView []", session.Screen());
+            Assert.Contains("listPurchasedItems ListView [donation_1.99]", session.Screen());
         }
 
         [Fact]
