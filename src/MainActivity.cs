@@ -45,7 +45,7 @@ namespace TinnSleepAid
         private int bufferSize;									// size of the buffer holding the wave outpu
         private short[] soundBuffer;							// array data type for the wave output
         private AudioTrack audioTrack;							// audio tracking device that will read the output buffer and output the data to speakers.
-        private Random rand1 = new Random();					// startup random data.
+        private Random rand = new Random();					// startup random data.
         private CancellationTokenSource cts;					// token used if application is closed down fast before a play is finished.
 
         public MainActivity()
@@ -110,7 +110,7 @@ namespace TinnSleepAid
             Button btnDoneDonation = FindViewById<Button>(Resource.Id.doneDonation);
 
             EditText frequency = FindViewById<EditText>(Resource.Id.Frequency);
-            EditText volume1 = FindViewById<EditText>(Resource.Id.Volume);
+            EditText volume = FindViewById<EditText>(Resource.Id.Volume);
             EditText duration = FindViewById<EditText>(Resource.Id.Duration);
 
             ProgressBar pBar = FindViewById<ProgressBar>(Resource.Id.Progress_Bar);
@@ -177,19 +177,19 @@ namespace TinnSleepAid
 
                 frequency.Enabled = false;
 
-                volume1.Text = LoadStringData("WhiteNoiseMaxVolume");
-                if (volume1.Text == "")
+                volume.Text = LoadStringData("WhiteNoiseMaxVolume");
+                if (volume.Text == "")
                 {
-                    volume1.Text = "10";
+                    volume.Text = "10";
                 }
             }
             else
             {
                
-                volume1.Text = LoadStringData("ToneMaxVolume");
-                if (volume1.Text == "")
+                volume.Text = LoadStringData("ToneMaxVolume");
+                if (volume.Text == "")
                 {
-                    volume1.Text = "50";
+                    volume.Text = "50";
                 }
             }
 
@@ -198,7 +198,7 @@ namespace TinnSleepAid
                 frequencyChanged();
             };
 
-            volume1.TextChanged += delegate
+            volume.TextChanged += delegate
             {
                 volumeChanged();
             };
@@ -668,7 +668,7 @@ namespace TinnSleepAid
             if (btnStartTest.Text == "Start")
             {
                 btnStartTest.Text = ("Stop");
-                PlayToneAsync2(Freq, Duration, _whiteNoise);
+                PlayTestToneAsync(Freq, Duration, _whiteNoise);
             }
             else
             {
@@ -677,7 +677,7 @@ namespace TinnSleepAid
             }
         }//startstop()
 
-        public async void PlayToneAsync(double freq, ProgressBar progress, double maxVolume, int playDuration1, bool whiteNoise)  // plays a tone asynchronously
+        public async void PlayToneAsync(double freq, ProgressBar progress, double maxVolume, int playDuration, bool whiteNoise)  // plays a tone asynchronously
         {
             // levels volume off as sound plays to fade in and out
             StopTone();                                                                     // cancels any running task so they aren't all running at once.
@@ -686,28 +686,28 @@ namespace TinnSleepAid
             cts = new CancellationTokenSource();                                            // creates a cancellation token in case the main thread closes before task is finished.
             // The token is read here, as StopTone may set cts to null before the task starts.
             CancellationToken token = cts.Token;
-            await Task.Run(() => RenderTone(freq, progress, token, maxVolume, playDuration1, whiteNoise));
+            await Task.Run(() => RenderTone(freq, progress, token, maxVolume, playDuration, whiteNoise));
         }
 
-        private async void PlayToneAsync2(double freq, int playDuration, bool whiteNoise)  // plays a tone asynchronously
+        private async void PlayTestToneAsync(double freq, int playDuration, bool whiteNoise)  // plays a tone asynchronously
         {
             // levels volume off as sound plays to fade in and out
             StopTone();                                                                     // cancels any running task so they aren't all running at once.
             cts = new CancellationTokenSource();                                            // creates a cancellation token in case the main thread closes before task is finished.
             CancellationToken token = cts.Token;
-            await Task.Run(() => RenderTone2(freq, token, playDuration, whiteNoise));
+            await Task.Run(() => RenderTestTone(freq, token, playDuration, whiteNoise));
         }
 
-        private void RenderTone(double freq, ProgressBar progress, CancellationToken token, double maxVolume, int playDuration1, bool whiteNoise)    // runs the tone as an asynchronous thread.
+        private void RenderTone(double freq, ProgressBar progress, CancellationToken token, double maxVolume, int playDuration, bool whiteNoise)    // runs the tone as an asynchronous thread.
         {
             int index = 0;                                                                  // used to index through total samples cycling though wave outputs and setting the height of the wave higher or lower depending on where in the cycle we are.
             double sine = 0;                                                                // max and min for the height of the wave
             TuningFork();                                                                   // Set up the array and output buffers for the wave
 
-            // This overwrites the field shared with RenderTone2. At the 30-minute default, 1800 s
+            // This overwrites the field shared with RenderTestTone. At the 30-minute default, 1800 s
             // * 20000 = 36,000,000 samples. The int overflows once the duration exceeds about
             // 107,374 seconds, or roughly 29.8 hours.
-            numSamples = playDuration1 * sampleRate;                                        // gets total number of samples to be used to determine time a wave plays.
+            numSamples = playDuration * sampleRate;                                        // gets total number of samples to be used to determine time a wave plays.
 
             for (int i = 0; i < numSamples; i++)                                            // loops through all the stored work values in the soundbuffer adding on volume as it goes creating the wave form.
             {
@@ -725,8 +725,8 @@ namespace TinnSleepAid
                 {
                     // For noise, every sample takes a random frequency from 8000 to 8999 Hz and
                     // evaluates the sine at the current index. The result is a noise-like signal,
-                    // not a tone. rand1 is shared by the worker threads.
-                    sine = rand1.Next(8000, 9000);
+                    // not a tone. rand is shared by the worker threads.
+                    sine = rand.Next(8000, 9000);
                 }
                 else
                 {
@@ -763,7 +763,7 @@ namespace TinnSleepAid
 
         }
 
-        private void RenderTone2(double freq, CancellationToken token, int playDuration, bool whiteNoise)    // runs the tone as an asynchronous thread.
+        private void RenderTestTone(double freq, CancellationToken token, int playDuration, bool whiteNoise)    // runs the tone as an asynchronous thread.
         {
             int index = 0;                                                                  // used to index through total samples cycling though wave outputs and setting the height of the wave higher or lower depending on where in the cycle we are.
 
@@ -789,7 +789,7 @@ namespace TinnSleepAid
 
                 if (whiteNoise == true)
                 {
-                    sine = rand1.Next(8000, 9000);
+                    sine = rand.Next(8000, 9000);
                 }
                 else
                 {
