@@ -61,9 +61,9 @@ namespace TinnSleepAid
 
              // Set our view from the "main" layout resource
              SetContentView(Resource.Layout.Main);                                      // Main.axml
-             _produtctSpinner = FindViewById<Spinner>(Resource.Id.productList);
+             _productSpinner = FindViewById<Spinner>(Resource.Id.productList);
              _buyButton = FindViewById<Button>(Resource.Id.buyProductButton);
-             _lvPurchsedItems = FindViewById<ListView>(Resource.Id.listPurchasedItems); // donation thanks
+             _lvPurchasedItems = FindViewById<ListView>(Resource.Id.listPurchasedItems); // donation thanks
 
              //Wire up the button click events
              _buyButton.Click += delegate
@@ -75,11 +75,11 @@ namespace TinnSleepAid
              };
 
              //This will occur if the user wants to delete their in-app purchase.
-             _lvPurchsedItems.OnItemClickListener = this;
+             _lvPurchasedItems.OnItemClickListener = this;
 
             //Wire up the product selector
-             _produtctSpinner.Enabled = false;
-             _produtctSpinner.OnItemSelectedListener = this;
+             _productSpinner.Enabled = false;
+             _productSpinner.OnItemSelectedListener = this;
              _products = new List<Product>();
 
             // Gets a handle to the main layout items.
@@ -230,7 +230,7 @@ namespace TinnSleepAid
         {
             var items = _serviceConnection.BillingHandler.GetPurchases(ItemType.Product);
             _purchasesAdapter = new PurchaseAdapter(this, items);
-            _lvPurchsedItems.Adapter = _purchasesAdapter;
+            _lvPurchasedItems.Adapter = _purchasesAdapter;
         }
 
         /// <summary>
@@ -251,14 +251,14 @@ namespace TinnSleepAid
         }
 
         private Button _buyButton;
-        private Spinner _produtctSpinner;
+        private Spinner _productSpinner;
         private Product _selectedProduct;
 
         private IList<Product> _products;
         private InAppBillingServiceConnection _serviceConnection;
 
         
-        private ListView _lvPurchsedItems;
+        private ListView _lvPurchasedItems;
         PurchaseAdapter _purchasesAdapter;
 
         async Task GetInventory()
@@ -278,10 +278,10 @@ namespace TinnSleepAid
             {
                 // The spinner stays disabled while no products come back. This keeps
                 // OnItemSelected from indexing an empty list.
-                _produtctSpinner.Enabled = _products.Count > 0;
+                _productSpinner.Enabled = _products.Count > 0;
                 var productNames = _products.Select(p => p.Title).ToList();
 
-                _produtctSpinner.Adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleListItem1, productNames);
+                _productSpinner.Adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleListItem1, productNames);
             }
         }
 
