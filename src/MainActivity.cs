@@ -701,7 +701,7 @@ namespace TinnSleepAid
         private void RenderTone(double freq, ProgressBar progress, CancellationToken token, double maxVolume, int playDuration, bool whiteNoise)    // runs the tone as an asynchronous thread.
         {
             int index = 0;                                                                  // used to index through total samples cycling though wave outputs and setting the height of the wave higher or lower depending on where in the cycle we are.
-            double sine = 0;                                                                // max and min for the height of the wave
+            double sampleFreq = 0;                                                          // frequency of the current sample
             TuningFork();                                                                   // Set up the array and output buffers for the wave
 
             // This overwrites the field shared with RenderTestTone. At the 30-minute default, 1800 s
@@ -726,15 +726,15 @@ namespace TinnSleepAid
                     // For noise, every sample takes a random frequency from 8000 to 8999 Hz and
                     // evaluates the sine at the current index. The result is a noise-like signal,
                     // not a tone. rand is shared by the worker threads.
-                    sine = rand.Next(8000, 9000);
+                    sampleFreq = rand.Next(8000, 9000);
                 }
                 else
                 {
-                    sine = freq;
+                    sampleFreq = freq;
                 }
 
 
-                double wave = SineOsc(i, sine);
+                double wave = SineOsc(i, sampleFreq);
          
                 // The fade is linear from full level at sample 0 down to near zero at the last
                 // sample. With maxVolume 0.5, the halfway sample peaks at 32767 * 0.5 * 0.5, which
@@ -777,7 +777,7 @@ namespace TinnSleepAid
             numSamples = playDuration * sampleRate;                                        // gets total number of samples to be used to determine time a wave plays.
 
 
-            double sine = 0;                                                                // max and min for the height of the wave
+            double sampleFreq = 0;                                                          // frequency of the current sample
             double maxVolume = 0;
 
             for (int i = 0; i < numSamples; i++)                                            // loops through all the stored work values in the soundbuffer adding on volume as it goes creating the wave form.
@@ -789,19 +789,19 @@ namespace TinnSleepAid
 
                 if (whiteNoise == true)
                 {
-                    sine = rand.Next(8000, 9000);
+                    sampleFreq = rand.Next(8000, 9000);
                 }
                 else
                 {
                     // Reads the seek bar on every sample, so dragging it retunes the tone live.
                     // The phase is recomputed from the absolute sample index, so a change of
                     // frequency jumps the waveform and can click.
-                    sine = Frequency_SeekBar.Progress;
+                    sampleFreq = Frequency_SeekBar.Progress;
                 }
 
                 maxVolume = ((double)Volume_SeekBar.Progress) / 100;
 
-                double wave = SineOsc(i, sine);
+                double wave = SineOsc(i, sampleFreq);
 
                 // This uses the same linear fade as RenderTone, but maxVolume is read from the
                 // seek bar on every sample, so moving the slider changes loudness while the sound
