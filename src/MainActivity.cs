@@ -740,7 +740,7 @@ namespace TinnSleepAid
                 // sample. With maxVolume 0.5, the halfway sample peaks at 32767 * 0.5 * 0.5, which
                 // is about 8191. The product stays within short range only while maxVolume is at
                 // most 1, which volumeChanged keeps by clamping the text to 0..100.
-                wave = wave * volume * maxVolume * (1 - (((double)i / (double)numSamples)));                    // fades the volume out over the length of the note  
+                wave = wave * volume * maxVolume * (1 - (((double)i / numSamples)));                    // fades the volume out over the length of the note  
 
                 soundBuffer[index++] = (short)wave;											// converts double numbers into sound buffer numbers so that it can be pumped out through the speakers.
 
@@ -806,7 +806,7 @@ namespace TinnSleepAid
                 // This uses the same linear fade as RenderTone, but maxVolume is read from the
                 // seek bar on every sample, so moving the slider changes loudness while the sound
                 // plays.
-                wave = wave * volume * maxVolume * (1 - (((double)i / (double)numSamples)));                    // fades the volume out over the length of the note  
+                wave = wave * volume * maxVolume * (1 - (((double)i / numSamples)));                    // fades the volume out over the length of the note  
 
                 soundBuffer[index++] = (short)wave;											// converts double numbers into sound buffer numbers so that it can be pumped out through the speakers.
 
