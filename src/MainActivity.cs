@@ -168,8 +168,7 @@ namespace TinnSleepAid
                 duration.Text = "30";
             }
 
-            string wNoise= "false";
-            wNoise = LoadStringData("WhiteNoise");
+            string wNoise = LoadStringData("WhiteNoise");
 
             if(wNoise == "true")
             {
